@@ -13,7 +13,7 @@ namespace SelraNex.Data
 {
     class PaneService
     {
-        private static readonly string MainUrl = "http://fpservice.example/FPService.svc/";
+        private static readonly string MainUrl = Environment.GetEnvironmentVariable("FPSERVICE_URL") ?? "http://fpservice.example/FPService.svc/";
         private static readonly string TestMainUrl = "http://test.fpservice.example/FPService/FPService.svc/";
 
         public static User Login(string username, string password)
