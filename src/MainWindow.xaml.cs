@@ -73,7 +73,7 @@ namespace SelraNex
                     {
                         // A non-admin only ever sees the location named by their own KeyName.
                         loc = PaneService.GetOptions(user.KeyName);
-                        txt_locbase.SelectedItem = txt_locbase.Items.IndexOf(loc.BaseCode);
+                        txt_locbase.SelectedItem = txt_locbase.Items.OfType<ComboBoxItem>().FirstOrDefault(x => x.Content?.ToString() == loc.BaseCode);
                         txt_locdist.Text = loc.District;
                         txt_locexpl.Text = loc.Explanation;
                         txt_locha.Text = loc.HasAlis.ToString(CultureInfo.GetCultureInfo("tr"));
@@ -203,7 +203,7 @@ namespace SelraNex
             else
             {
                 loc = PaneService.GetOptions(user.KeyName);
-                txt_locbase.SelectedItem = txt_locbase.Items.IndexOf(loc.BaseCode);
+                txt_locbase.SelectedItem = txt_locbase.Items.OfType<ComboBoxItem>().FirstOrDefault(x => x.Content?.ToString() == loc.BaseCode);
                 txt_locdist.Text = loc.District;
                 txt_locexpl.Text = loc.Explanation;
                 txt_locha.Text = loc.HasAlis.ToString(CultureInfo.GetCultureInfo("tr"));
