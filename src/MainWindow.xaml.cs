@@ -190,14 +190,16 @@ namespace SelraNex
         }
         private void Cmb_locs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            
+            // Replacing the picker's ItemsSource (Button_Click_5) clears the selection; nothing is
+            // loaded then.
+            if (cmb_locs.SelectedItem == null) return;
             // This overwrites the logged-in user's KeyName. Later loads and saves of users,
             // notices and locations all go to the chosen location.
             user.KeyName = (cmb_locs.SelectedItem as Location).KeyName;
             if (user.KeyName == "TKSO")
             {
-                // Choosing TKSO switches to TKSP, which re-enters this handler and loads TKSP. A
-                // TKSP entry must exist, or the selection becomes null.
+                // Choosing TKSO switches to TKSP, which re-enters this handler and loads TKSP. With
+                // no TKSP entry the selection becomes null and nothing is loaded.
                 cmb_locs.SelectedItem = (cmb_locs.ItemsSource as List<Location>).FirstOrDefault(x => x.KeyName== "TKSP");
             }
             else
@@ -274,30 +276,29 @@ namespace SelraNex
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            Location newloc = new Location();
-            newloc.KeyName = user.KeyName;
-            // A ComboBoxItem must be selected, and an item with no content is saved as an empty
-            // code.
-            newloc.BaseCode = (txt_locbase.SelectedItem as ComboBoxItem).Content?.ToString()??"";
-            newloc.District = txt_locdist.Text;
-            newloc.Explanation = txt_locexpl.Text;
-            // Under "tr" a '.' is a group separator, so "1.5" parses as 15. These conversions sit
-            // outside the try below, so bad text throws out of the handler.
-            newloc.HasAlis = Convert.ToDouble(txt_locha.Text == "" ? "0" : txt_locha.Text, CultureInfo.GetCultureInfo("tr"));
-            newloc.HasSatis = Convert.ToDouble(txt_lochs.Text == "" ? "0" : txt_lochs.Text, CultureInfo.GetCultureInfo("tr"));
-            newloc.UsdAlis = Convert.ToDouble(usd_fixbuy.Text == "" ? "0" : usd_fixbuy.Text, CultureInfo.GetCultureInfo("tr"));
-            newloc.UsdSatis = Convert.ToDouble(usd_fixsell.Text == "" ? "0" : usd_fixsell.Text, CultureInfo.GetCultureInfo("tr"));
-            newloc.EurAlis = Convert.ToDouble(eur_fixbuy.Text == "" ? "0" : eur_fixbuy.Text, CultureInfo.GetCultureInfo("tr"));
-            newloc.EurSatis = Convert.ToDouble(eur_fixsell.Text == "" ? "0" : eur_fixsell.Text, CultureInfo.GetCultureInfo("tr"));
-            newloc.Name = txt_locname.Text;
-            newloc.Providence = txt_locprov.Text;
-            // An empty refresh field is saved as 60000.
-            newloc.RefreshTimer = Convert.ToInt32(txt_locrefresh.Text == "" ? "60000" : txt_locrefresh.Text);
-            // The grid's own list is sent, so unsaved row edits are included.
-            newloc.Currencies = datagrid_currs.ItemsSource as List<Currency>;
             try
             {
-
+                Location newloc = new Location();
+                newloc.KeyName = user.KeyName;
+                // A ComboBoxItem must be selected, and an item with no content is saved as an empty
+                // code.
+                newloc.BaseCode = (txt_locbase.SelectedItem as ComboBoxItem).Content?.ToString()??"";
+                newloc.District = txt_locdist.Text;
+                newloc.Explanation = txt_locexpl.Text;
+                // Under "tr" a '.' is a group separator, so "1.5" parses as 15. Text that does not parse
+                // is shown by the catch below.
+                newloc.HasAlis = Convert.ToDouble(txt_locha.Text == "" ? "0" : txt_locha.Text, CultureInfo.GetCultureInfo("tr"));
+                newloc.HasSatis = Convert.ToDouble(txt_lochs.Text == "" ? "0" : txt_lochs.Text, CultureInfo.GetCultureInfo("tr"));
+                newloc.UsdAlis = Convert.ToDouble(usd_fixbuy.Text == "" ? "0" : usd_fixbuy.Text, CultureInfo.GetCultureInfo("tr"));
+                newloc.UsdSatis = Convert.ToDouble(usd_fixsell.Text == "" ? "0" : usd_fixsell.Text, CultureInfo.GetCultureInfo("tr"));
+                newloc.EurAlis = Convert.ToDouble(eur_fixbuy.Text == "" ? "0" : eur_fixbuy.Text, CultureInfo.GetCultureInfo("tr"));
+                newloc.EurSatis = Convert.ToDouble(eur_fixsell.Text == "" ? "0" : eur_fixsell.Text, CultureInfo.GetCultureInfo("tr"));
+                newloc.Name = txt_locname.Text;
+                newloc.Providence = txt_locprov.Text;
+                // An empty refresh field is saved as 60000.
+                newloc.RefreshTimer = Convert.ToInt32(txt_locrefresh.Text == "" ? "60000" : txt_locrefresh.Text);
+                // The grid's own list is sent, so unsaved row edits are included.
+                newloc.Currencies = datagrid_currs.ItemsSource as List<Currency>;
                 MessageBox.Show(PaneService.SaveLocation(newloc));
 
             }
@@ -512,9 +513,16 @@ namespace SelraNex
         {
 
             // Both offsets are pushed into loc so the next preview refresh uses them. A partial
-            // entry such as a lone '-' or ',' does not parse and throws here.
-            loc.HasAlis = Convert.ToDouble(txt_locha.Text == "" ? "0" : txt_locha.Text, CultureInfo.GetCultureInfo("tr"));
-            loc.HasSatis = Convert.ToDouble(txt_lochs.Text == "" ? "0" : txt_lochs.Text, CultureInfo.GetCultureInfo("tr"));
+            // entry such as a lone '-' or ',' does not parse; loc keeps its last value until it does.
+            try
+            {
+                loc.HasAlis = Convert.ToDouble(txt_locha.Text == "" ? "0" : txt_locha.Text, CultureInfo.GetCultureInfo("tr"));
+                loc.HasSatis = Convert.ToDouble(txt_lochs.Text == "" ? "0" : txt_lochs.Text, CultureInfo.GetCultureInfo("tr"));
+            }
+            catch (FormatException)
+            {
+
+            }
         }
         public void RefreshIt()
         {
@@ -526,10 +534,19 @@ namespace SelraNex
             }
             // The margin text is parsed as Turkish, where ',' is the decimal separator. For
             // example, 35.1234 + "0,05" gives 35.1734, rounded and shown with four decimals.
-            eur_al.Text = (Math.Round(Convert.ToDouble(ExchangeRates.EURTRY.alis) + Convert.ToDouble(eur_fixbuy.Text == "" ? "0" : eur_fixbuy.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
-            eur_sat.Text = (Math.Round(Convert.ToDouble(ExchangeRates.EURTRY.satis) + Convert.ToDouble(eur_fixsell.Text == "" ? "0" : eur_fixsell.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
-            usd_al.Text = (Math.Round(Convert.ToDouble(ExchangeRates.USDTRY.alis) + Convert.ToDouble(usd_fixbuy.Text == "" ? "0" : usd_fixbuy.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
-            usd_sat.Text = (Math.Round(Convert.ToDouble(ExchangeRates.USDTRY.satis) + Convert.ToDouble(usd_fixsell.Text == "" ? "0" : usd_fixsell.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
+            // A partial margin such as a lone '-' does not parse; these four keep their last values
+            // until it does.
+            try
+            {
+                eur_al.Text = (Math.Round(Convert.ToDouble(ExchangeRates.EURTRY.alis) + Convert.ToDouble(eur_fixbuy.Text == "" ? "0" : eur_fixbuy.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
+                eur_sat.Text = (Math.Round(Convert.ToDouble(ExchangeRates.EURTRY.satis) + Convert.ToDouble(eur_fixsell.Text == "" ? "0" : eur_fixsell.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
+                usd_al.Text = (Math.Round(Convert.ToDouble(ExchangeRates.USDTRY.alis) + Convert.ToDouble(usd_fixbuy.Text == "" ? "0" : usd_fixbuy.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
+                usd_sat.Text = (Math.Round(Convert.ToDouble(ExchangeRates.USDTRY.satis) + Convert.ToDouble(usd_fixsell.Text == "" ? "0" : usd_fixsell.Text, CultureInfo.GetCultureInfo("tr")), 4)).ToString("N4");
+            }
+            catch (FormatException)
+            {
+
+            }
             // Rows are placed by ascending Line. Only the first six fit the label slots
             // lbl_Name1..6, lbl_Buy1..6 and lbl_Sell1..6.
             List<Currency> currencies = (datagrid_currs.ItemsSource as List<Currency>).OrderBy(x => x.Line).ToList();

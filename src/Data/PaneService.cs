@@ -879,6 +879,9 @@ namespace SelraNex.Data
             // Response json'ını okuyoruz
             StreamReader sr = new StreamReader(stream);
             string sresponse = sr.ReadToEnd();
+            sr.Close();
+            stream.Close();
+            response.Close();
 
             resString = sresponse.Replace("\\r", "\r").Replace("\\u000d", "\r").Replace("\\u000a", "\n").Replace("\\n", "\n").Replace("\\\"", "\"").TrimStart(new[] {'"'}).TrimEnd(new[] {'"'});
             JObject jo = JObject.Parse(resString);
@@ -890,9 +893,6 @@ namespace SelraNex.Data
 
             
 
-            sr.Close();
-            stream.Close();
-            response.Close();
             return resString;
         }
     }
