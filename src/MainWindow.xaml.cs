@@ -578,29 +578,20 @@ namespace SelraNex
                 // Every row is priced from the rate of the location's BaseCode, not from the
                 // currency's own name.
                 ExCurrency exc = ExchangeRates.GetEx(loc.BaseCode);
-                bool isTL = currency.UseTl;
-                bool hasfix = currency.FixedHas;
-                bool isauto = currency.isAuto;
-                double hasalis = loc.HasAlis;
-                double hassatis = loc.HasSatis;
                 double aliss = Convert.ToDouble(exc.alis);
                 double satiss = Convert.ToDouble(exc.satis);
-                string selltext;
-                string buytext;
-                double milyemsell;
-                double milyembuy;
                 // FixedHas adds the location's HasAlis/HasSatis offsets to the rate before the
                 // milyem step, so the offset is also scaled by the factor.
-                if (hasfix)
+                if (currency.FixedHas)
                 {
-                    aliss += hasalis;
-                    satiss += hassatis;
+                    aliss += loc.HasAlis;
+                    satiss += loc.HasSatis;
                 }
                 // From here the base rate is turned into a price. With UseTl the buy factor
                 // multiplies the rate and SatisMilyem is added to that buy price. For example, a
                 // rate of 2000 with AlisMilyem 0.9 and SatisMilyem 50 gives buy 1800 and sell
                 // 1850.
-                if (isTL)//if use always TL is true
+                if (currency.UseTl)//if use always TL is true
                 {
                     aliss *= currency.AlisMilyem;
                     satiss = aliss + currency.SatisMilyem;
@@ -612,7 +603,7 @@ namespace SelraNex
                 }
                 // When isAuto is false the two milyem values are the final prices. Everything
                 // computed above is discarded, including the HasAlis/HasSatis offset.
-                if (!isauto)
+                if (!currency.isAuto)
                 {
                     aliss = currency.AlisMilyem;
                     satiss = currency.SatisMilyem;
@@ -620,14 +611,12 @@ namespace SelraNex
                 // Math.Round with a digit count below 0 or above 15 throws
                 // ArgumentOutOfRangeException. Midpoints round to even, so 2.5 at 0 digits gives
                 // 2.
-                milyemsell = Math.Round(satiss, currency.SatisYuvarla);
-                milyembuy = Math.Round(aliss, currency.AlisYuvarla);
+                double milyemsell = Math.Round(satiss, currency.SatisYuvarla);
+                double milyembuy = Math.Round(aliss, currency.AlisYuvarla);
                 // These use the current culture, while the margins are parsed with "tr". The
                 // decimal separator shown here therefore follows the machine's settings.
-                selltext = milyemsell.ToString();
-                buytext = milyembuy.ToString();
-                lbl_sell.Content = selltext;
-                lbl_buy.Content = buytext;
+                lbl_sell.Content = milyemsell.ToString();
+                lbl_buy.Content = milyembuy.ToString();
             }
         }
     }
