@@ -218,8 +218,8 @@ namespace SelraNex
                 eur_fixbuy.Text = loc.EurAlis.ToString(CultureInfo.GetCultureInfo("tr"));
                 eur_fixsell.Text = loc.EurSatis.ToString(CultureInfo.GetCultureInfo("tr"));
                 datagrid_currs.ItemsSource = loc.Currencies;
-                // Index 2 is the users tab; its grid is reloaded only while it is showing.
-                if (tabbs.SelectedIndex ==2)
+                // The users tab's grid is reloaded only while it is showing.
+                if (userTab.IsSelected)
                 {
                     usersGrid.ItemsSource = PaneService.GetUsers(user.KeyName);
                     usersGrid.RefreshData();
