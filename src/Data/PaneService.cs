@@ -62,8 +62,7 @@ namespace SelraNex.Data
                     string Name = jn.GetValue("Name")?.ToString() ?? "";
                     string Title = jn.GetValue("Title")?.ToString() ?? "";
                     bool isAdmin = Convert.ToBoolean(jn.GetValue("isAdmin")?.ToString() ?? "");
-                    User userx = new User() { Name =Name, KeyName=Title, Token = Token, isAdmin = isAdmin };
-                    return userx;
+                    return new User() { Name =Name, KeyName=Title, Token = Token, isAdmin = isAdmin };
                 }
             }
             else
@@ -523,7 +522,7 @@ namespace SelraNex.Data
             jdo.Add("data", ntc.data);
             jdo.Add("date", ntc.date.ToString("dd-MM-yyyy HH:mm:ss"));
             jdo.Add("max", ntc.maxtime.ToString("dd-MM-yyyy HH:mm:ss"));
-            jdo.Add("time", ntc.time.ToString()??"");
+            jdo.Add("time", ntc.time.ToString());
 
             alo.Add("o", jdo.ToString());
 
@@ -784,14 +783,14 @@ namespace SelraNex.Data
                 newjd.Add("PhoneNumber", usr.PhoneNumber ?? "");
                 newjd.Add("Explaination", usr.Explaination ?? "");
                 newjd.Add("Title", usr.Title ?? "");
-                newjd.Add("isActive", usr.isActive.ToString() ?? "");
+                newjd.Add("isActive", usr.isActive.ToString());
                 newjd.Add("RegisterDate", usr.RegisterDate.ToString("dd-MM-yyyy HH:mm:ss"));
                 newjd.Add("LastPayDay", usr.LastPayDay != null ? usr.LastPayDay.Value.ToString("dd-MM-yyyy HH:mm:ss") : "01-01-1900 12:00:00");
                 newjd.Add("AppVersion", usr.AppVersion ?? "");
-                newjd.Add("canMobile", usr.canMobile.ToString() ?? "");
+                newjd.Add("canMobile", usr.canMobile.ToString());
                 newjd.Add("MobileVersion", usr.MobileVersion ?? "");
                 newjd.Add("phoneInfo", usr.phoneInfo ?? "");
-                newjd.Add("MobileCount", usr.MobileCount.ToString() ?? "");
+                newjd.Add("MobileCount", usr.MobileCount.ToString());
                 newjd.Add("LastMobile", usr.LastMobile != null ? usr.LastMobile.Value.ToString("dd-MM-yyyy HH:mm:ss") : "01-01-1900 12:00:00");
                 newjd.Add("LastPC", usr.LastPC != null ? usr.LastPC.Value.ToString("dd-MM-yyyy HH:mm:ss") : "01-01-1900 12:00:00");
                 newjd.Add("MachineName", usr.MachineName ?? "");
